@@ -11,6 +11,7 @@ using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using UnityEngine;
 using UnityEngine.Networking;
+using unity_web_request = com.beltelor.LORVARELLib.Concurrent.unity_web_request;
 
 namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
     public static class FileManagement {
