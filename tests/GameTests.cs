@@ -159,6 +159,17 @@ public class GameTests {
     Assert.False(canvas.activeSelf);
     Assert.Equal(0, popUp.transform.localScale.x);
     Assert.Equal(new[] {1, 2}, disposed);
+
+    // An ad that finishes loading after hide is freed, not shown.
+    var pending = new Future<Either<ErrorMsg, LORVARELAdNetBannerController.Ad>>();
+    controller.setAds(() => pending);
+    controller.bannerShowHideFn.show();
+    controller.bannerShowHideFn.hide();
+    pending.complete(new LORVARELAdNetBannerController.Ad(
+      Disposable<Texture2D>.Borrow(new Texture2D(9, 9), _ => disposed.Add(9)), new Url("https://example.com/game")
+    ));
+    Assert.False(canvas.activeSelf);
+    Assert.Equal(new[] {1, 2, 9}, disposed);
   }
 
   [Fact]

@@ -28,6 +28,8 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
     private Option<Ad> currentAd = Option<Ad>.None;
 
     private IDisposable currentlyShownAdDisposable = emptyDisposable;
+    // Counts hides, so a load that completes after one knows that it is stale.
+    private int hideCount;
     public readonly BannerShowHideFns bannerShowHideFn;
 
     public LORVARELAdNetBannerController(LORVARELAdNetBannerAdView view) {
@@ -70,6 +72,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
     /// </summary>
     void show() {
       foreach (var cfg in currentConfig) {
+        var hideCountAtShow = hideCount;
         void load() {
           cfg.loader().onComplete(
             error => {
@@ -83,6 +86,12 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
               );
             },
             ad => {
+              // Hidden while loading: the ad is freed instead of shown.
+              if (hideCountAtShow != hideCount) {
+                ad.texture.Dispose();
+                return;
+              }
+
               // Frees the previous texture before replacing it, so each rotation keeps only one
               // texture alive.
               foreach (var prevAd in currentAd) {
@@ -113,6 +122,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
     }
 
     void hide() {
+      hideCount++;
       setActive(false);
 
       // Rewinding resets the scale tween so the next show pops up from zero again.
@@ -123,8 +133,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
         // hide.
         currentAd = currentAd.none;
       }
-      // Cancels the pending rotation; a load already in flight is not cancelled by this and may
-      // still complete.
+      // Cancels the pending rotation; a load already in flight still completes, but frees its ad.
       currentlyShownAdDisposable.Dispose();
     }
 
