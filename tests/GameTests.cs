@@ -141,12 +141,12 @@ public class GameTests {
 
     var loaded = 0;
     var disposed = new List<int>();
-    controller.setAds(() => {
-      var n = Interlocked.Increment(ref loaded);
-      return Future.successful<Either<ErrorMsg, LORVARELAdNetBannerController.Ad>>(new LORVARELAdNetBannerController.Ad(
-        Disposable<Texture2D>.Borrow(new Texture2D(n, n), _ => disposed.Add(n)), new Url("https://example.com/game")
-      ));
-    });
+    LORVARELAdNetBannerController.Ad ad(int n) => new LORVARELAdNetBannerController.Ad(
+      Disposable<Texture2D>.Borrow(new Texture2D(n, n), _ => disposed.Add(n)), new Url("https://example.com/game")
+    );
+    controller.setAds(() =>
+      Future.successful<Either<ErrorMsg, LORVARELAdNetBannerController.Ad>>(ad(Interlocked.Increment(ref loaded)))
+    );
     controller.bannerShowHideFn.show();
     Assert.Equal(1, view.image.texture.width);
     Assert.True(canvas.activeSelf);
@@ -165,9 +165,7 @@ public class GameTests {
     controller.setAds(() => pending);
     controller.bannerShowHideFn.show();
     controller.bannerShowHideFn.hide();
-    pending.complete(new LORVARELAdNetBannerController.Ad(
-      Disposable<Texture2D>.Borrow(new Texture2D(9, 9), _ => disposed.Add(9)), new Url("https://example.com/game")
-    ));
+    pending.complete(ad(9));
     Assert.False(canvas.activeSelf);
     Assert.Equal(new[] {1, 2, 9}, disposed);
   }
