@@ -72,18 +72,18 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
       using (args.timing.frameScope("rewarded WF")) {
         rewarded =
           args.config.rewarded.map<IAdWaterfallController<ShowRewardedFn>>(cfg => {
-            var rewardedWF = Log.@default.withScope("rewarded WF");
+            var rewardedWFLog = Log.@default.withScope("rewarded WF");
             IEnumerable<AdWaterfallInit<ShowRewardedFn>> inits;
             using (args.timing.frameScope("waterfall")) {
               inits = cfg.waterfallConfig.networks.mapDistinct(
-                n => unlazyfy(n, args.rewardedFns, a => a.init, rewardedWF,
+                n => unlazyfy(n, args.rewardedFns, a => a.init, rewardedWFLog,
                   args.config.clientAndConfigSubversionsMatch, args.timing)
               ).flatten();
             }
             using (args.timing.frameScope("controller")) {
               return new AdWaterfallController<ShowRewardedFn>(
                 inits, cfg.waterfallConfig.controllerConfig,
-                AdFetchReport_.create(args.analytics, AdType.Rewarded), rewardedWF,
+                AdFetchReport_.create(args.analytics, AdType.Rewarded), rewardedWFLog,
                 // Rewarded ad does not have a fallback.
                 () => Option<ShowRewardedFn>.None,
                 args.timing

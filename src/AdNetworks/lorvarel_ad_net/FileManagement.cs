@@ -115,10 +115,10 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
                         try {
                             // The last access time is used rather than the write time, because
                             // newly created files don't get an updated timestamp.
-                            var lastModifiedTime = File.GetLastAccessTime(file);
+                            var lastAccessTime = File.GetLastAccessTime(file);
                             // For example, a file accessed 3 days before now is deleted when
                             // allowedAge is 2 days.
-                            var age = (now - lastModifiedTime).toDuration();
+                            var age = (now - lastAccessTime).toDuration();
                             // Files whose age is exactly allowedAge are kept. Only strictly older
                             // files are deleted.
                             if (age > allowedAge) File.Delete(file);
