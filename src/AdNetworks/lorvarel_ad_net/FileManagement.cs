@@ -46,7 +46,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
                 }
             }
             public bool Equals(VideoResult other) =>
-                video.Equals(other.video) && followUpImage.Equals((object) other.followUpImage);
+                video.Equals(other.video) && followUpImage.Equals(other.followUpImage);
             public override bool Equals(object obj) =>
                 obj is VideoResult && Equals((VideoResult) obj);
             public static bool operator ==(VideoResult left, VideoResult right) => left.Equals(right);
@@ -180,8 +180,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
         ) {
             // A failed read and a missing blob are treated the same way, and both fall back to a
             // fresh download.
-            var read = blob.read();
-            return read
+            return blob.read()
              .flatMap(_ => _.toOption)
              .fold(
                   () => {

@@ -65,12 +65,11 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
       foreach (var kvp in parameters) form.AddField(kvp.Key, kvp.Value);
 
       // Only 2xx status codes reach onSuccess; other codes become the ErrorMsg side of the future.
-      var f = UnityWebRequest.Post(url, form).toFutureSimple(AcceptedResponseCodes._20X, response =>
+      return UnityWebRequest.Post(url, form).toFutureSimple(AcceptedResponseCodes._20X, response =>
         onSuccess(new Response(
           header => response.GetResponseHeader(header).opt(), () => response.downloadHandler.text.opt()
         ))
       );
-      return f;
     }
 
     /// <summary>
